@@ -92,16 +92,13 @@ namespace QuanoBex.Items.T3
         }
        
         
-        //Counter Buff per original logic
         private static void SyncKillBuff(CharacterBody body, int kills)
         {
             // Buff count is set directly to the total kills, not incremented, so it can be
             // resynced at any time.
-            int need = kills;
-            int have = body.GetBuffCount(KillCounterBuff);
-            if (have != need)
+            if (body.GetBuffCount(KillCounterBuff) != kills)
             {
-                body.SetBuffCount(KillCounterBuff.buffIndex, need);
+                body.SetBuffCount(KillCounterBuff.buffIndex, kills);
             }
         }
         private static void AddHooks(ItemDef itemDefToHooks)
