@@ -17,13 +17,11 @@ namespace QuanoBex.HelperClasses
 
 			foreach (Renderer renderer in itemDisplayModel.GetComponentsInChildren<Renderer>())
 			{
-				CharacterModel.RendererInfo value = new CharacterModel.RendererInfo
+				rendererInfos.Add(new CharacterModel.RendererInfo
 				{
 					renderer = renderer,
 					defaultMaterial = renderer.material
-				};
-
-				rendererInfos.Add(value);
+				});
 			}
 			itemDisplay.rendererInfos = rendererInfos.ToArray();
 
