@@ -50,7 +50,7 @@ namespace QuanoBex {
         private static void AddChanceItem(ItemDef item, Func<float, int, float, List<float>> values, params Line[] lines) {
             var def = Create(lines);
             def.hasChance = true;
-            def.calculateValuesNew = (luck, stackCount, procChance) => values(luck, stackCount, procChance);
+            def.calculateValuesNew = values;
             Register(item, def);
         }
 
